@@ -102,8 +102,8 @@ namespace W40K_Replay_Library
 			{
 				/// Get a file stream and an associated StreamReader
 				strmFile = File.OpenRead (path + @"\config.ini");
-				// A line with no "=" or with more than one "=" splits into other than two parts
-				// and is dropped, so values may not contain "=".
+				// A line splits at its first "=" only, so values may contain "="; a line with no
+				// "=" is dropped.
 				StreamReader strmReader = new StreamReader (strmFile);
 				/// setup a temporary hashtable to store all the config data in
 				Hashtable temp_config = new Hashtable();
@@ -113,11 +113,11 @@ namespace W40K_Replay_Library
 					/// this is a variable I use sometimes!
 					string lineBuffer = strmReader.ReadLine();
 					/// It's in the form "Key=Value"; so to split it up...I'll use the "=" char!
-					string[] splitline = lineBuffer.Split('=');
+					string[] splitline = lineBuffer.Split(new char[] {'='}, 2);
 					/// It'll be two items afterwards...if so, goody!
 					if (splitline.Length == 2)
 					/// add them to the hashtable...
-						temp_config.Add(splitline[0],splitline[1]);
+						temp_config[splitline[0]] = splitline[1];
 				}
 				/// Once finished reading the file...
 				strmReader.Close();
@@ -167,8 +167,7 @@ namespace W40K_Replay_Library
 		{
 			/// To start, the file must exist...
 			Stream strmFile = null;
-			// A duplicate key in the file makes Hashtable.Add throw, which lands here and returns
-			// null even when the requested key exists.
+			// A key written twice in the file takes the value of its later line.
 			try
 			{
 				/// Get a file stream and StreamReader to read it
@@ -182,11 +181,11 @@ namespace W40K_Replay_Library
 					/// this is a variable I use sometimes!
 					string lineBuffer = strmReader.ReadLine();
 					/// It's in the form "Key=Value"; so to split it up...I'll use the "=" char!
-					string[] splitline = lineBuffer.Split('=');
+					string[] splitline = lineBuffer.Split(new char[] {'='}, 2);
 					/// It'll be two items afterwards...if so, goody!
 					if (splitline.Length == 2)
 						/// add them to the hashtable...
-						temp_config.Add(splitline[0],splitline[1]);
+						temp_config[splitline[0]] = splitline[1];
 				}
 				/// Once finished reading the file...
 				strmReader.Close();

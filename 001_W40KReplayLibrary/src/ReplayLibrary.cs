@@ -622,10 +622,9 @@ namespace W40K_Replay_Library
 			/// with "\"
 			if (auto_convert)
 			{
-				// LastIndexOf gives -1 without a backslash, and Substring(-1) throws, so a map
-				// name with no path fails the whole open.
+				// A name with no path (LastIndexOf gives -1) is taken whole, as if it had one.
 				int where = _mapname.LastIndexOf(@"\");
-				_mapname = _mapname.Substring(where);
+				_mapname = @"\" + _mapname.Substring(where + 1);
 				/// Remove the 1st 3 characters of the filename
 				_mapname = _mapname.Remove(0,3);
 				/// If the first character is now an underscore, remove it...
@@ -778,7 +777,7 @@ namespace W40K_Replay_Library
 				replaydata.Write (rName, 0, rName.Length);
 				writebytes = null;
 				/// Wrap things up
-				writebytes = replay_reader.ReadBytes (Convert.ToInt32(replayheader.Length - replay_reader.BaseStream.Position));
+				writebytes = replay_reader.ReadBytes (Convert.ToInt32(replay.Length - replay_reader.BaseStream.Position));
 				replaydata.Write (writebytes, 0, writebytes.Length);
 
 				replaydata.Close();

@@ -201,7 +201,7 @@ namespace SyveRio
 			{
 				// The background is loaded from the application folder on each Load. If the file
 				// is missing, the control keeps its plain background.
-				BackgroundImage = new Bitmap( Application.StartupPath + "\\ui_icons\\background.bmp");
+				BackgroundImage = new Bitmap( Application.StartupPath + "/ui_icons/background.bmp");
 			}
 			catch(Exception)
 			{
@@ -268,9 +268,8 @@ namespace SyveRio
 				
 				player.Race = player.Race;
 
-				// Hashtable.Add throws on a duplicate key, so two players with the same name stop
-				// the list part-way.
-				player_hash.Add(player.Name, player);  //Push player into hashtable
+				// Two players with the same name share one entry, the later player's.
+				player_hash[player.Name] = player;  //Push player into hashtable
 				
 				index++;
 			}
@@ -357,7 +356,7 @@ namespace SyveRio
 					
 						try
 						{
-							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "\\race_icons\\chaos_icon.bmp");
+							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "/race_icons/chaos_icon.bmp");
 						}
 						catch(Exception)
 						{
@@ -372,7 +371,7 @@ namespace SyveRio
 						
 						try
 						{
-							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "\\race_icons\\space_icon.bmp");
+							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "/race_icons/space_icon.bmp");
 						}
 						catch(Exception)
 						{
@@ -386,7 +385,7 @@ namespace SyveRio
 					case "ELDAR":
 						try
 						{
-							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "\\race_icons\\eldar_icon.bmp");
+							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "/race_icons/eldar_icon.bmp");
 						}
 						catch(Exception)
 						{
@@ -401,7 +400,7 @@ namespace SyveRio
 
 						try
 						{
-							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "\\race_icons\\ork_icon.bmp");
+							pctPlayerRace.Image = new Bitmap(Application.StartupPath + "/race_icons/ork_icon.bmp");
 						}
 						catch(Exception)
 						{
