@@ -104,7 +104,7 @@ namespace Tests
 			bool exited = shown.WaitForExit(5000);
 			if (!exited)
 				shown.Kill();
-						Assert.False(exited);
+			Assert.False(exited);
 			Assert.False(File.Exists(log));
 		}
 
