@@ -29,19 +29,23 @@ namespace W40K_Replay_Library
 			if (softkey == null)
 				return (null);
 			Microsoft.Win32.RegistryKey dowkey = softkey.OpenSubKey("THQ");
+			softkey.Close();
 			if (dowkey == null)
 				return (null);
 			Microsoft.Win32.RegistryKey sub_dowkey = dowkey.OpenSubKey("Dawn of War");
+			dowkey.Close();
 			if (sub_dowkey == null)
 				return (null);
 			try
 			{
 				/// ok, and this is the value that is needed!
 				string val = sub_dowkey.GetValue("InstallLocation").ToString();
+				sub_dowkey.Close();
 				return (val);
 			}
 			catch (Exception)
 			{
+				sub_dowkey.Close();
 				return (null);
 			}
 		}
@@ -151,6 +155,8 @@ namespace W40K_Replay_Library
 			{
 				// If writing fails after File.Create, the file may be left truncated and earlier
 				// settings lost.
+				if (strmFile != null)
+					strmFile.Close();
 				return (false);
 			}
 			return (true);
@@ -209,6 +215,8 @@ namespace W40K_Replay_Library
 			}
 			catch (Exception)
 			{
+				if (strmFile != null)
+					strmFile.Close();
 				return (null);
 			}
 			// A key absent from the file also gives null, the same result as a read failure.

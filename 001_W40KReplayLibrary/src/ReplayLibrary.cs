@@ -402,8 +402,9 @@ namespace W40K_Replay_Library
 			int date_modified = br.ReadInt32();
 			/// This is where win conditions are processed
 			int num_win_cons = br.ReadInt32();
-			// Conditions absent from the list stay false; a listed value not matched below is
-			// ignored.
+			// Conditions absent from the list are false, also when this instance read another
+			// replay before; a listed value not matched below is ignored.
+			_annihilate = _assassinate = _controlarea = _destroyhq = _economicvictory = _suddendeath = _takeandhold = false;
 			for (int n=0;n<num_win_cons;n++)
 			{
 				int winbytes = br.ReadInt32();
@@ -707,13 +708,14 @@ namespace W40K_Replay_Library
 		public static bool RenameInternalReplay(string replay_filename, long foldinfo_position, long database_position,
 			int old_length, long replay_name_position, long replay_name_end_position, string new_replay_name)
 		{
+			Stream replay = null;
 			try
 			{
 				/// Encode the text as unicode
 				UnicodeEncoding encoding = new UnicodeEncoding ();
 				byte[] rName = encoding.GetBytes(new_replay_name);
 				/// open the stream and create the readers and writers
-				Stream replay = File.Open(replay_filename, FileMode.Open, FileAccess.Read);
+				replay = File.Open(replay_filename, FileMode.Open, FileAccess.Read);
 				BinaryReader replay_reader = new BinaryReader (replay);
 
 				// Skips to the database anchor just to read the old block size, then rewinds.
@@ -795,6 +797,8 @@ namespace W40K_Replay_Library
 			}
 			catch (Exception)
 			{
+				if (replay != null)
+					replay.Close();
 				return (false);
 			}
 		}

@@ -349,7 +349,8 @@ namespace SyveRio
 				lblPlayerBanner.Text = cur_player.BannerName.ToUpper();
 
 				// The faction is compared in upper case. Any faction not listed here clears the
-				// icon and label.
+				// icon and label. The icon replaced below is disposed after the switch.
+				Image old_race_icon = pctPlayerRace.Image;
 				switch(cur_player.Race.ToUpper())
 				{
 					case "CHAOS MARINES":
@@ -418,6 +419,8 @@ namespace SyveRio
 
 						break;
 				}
+				if(old_race_icon != null && old_race_icon != pctPlayerRace.Image)
+					old_race_icon.Dispose();
 				
 				//Add in custom badge (if it exists)
 				
@@ -465,6 +468,8 @@ namespace SyveRio
 					}
 				}
 
+				if(pctPlayerColors.Image != null)
+					pctPlayerColors.Image.Dispose();
 				pctPlayerColors.Image = user_colors;
 			}
 		}
