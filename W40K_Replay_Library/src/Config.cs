@@ -136,7 +136,7 @@ namespace W40K_Replay_Library
 				/// Create a NEW file...this is more efficient that reading bytes over the old file and resaving it...
 				strmFile = File.Create (path + @"\config.ini");
 				/// Create new streamfile and associated writer to write this data
-				StreamWriter srmWritter = new StreamWriter (strmFile);
+				StreamWriter strmWriter = new StreamWriter (strmFile);
 				/// walk through each of the hashtable entries
 				IDictionaryEnumerator enumerator = temp_config.GetEnumerator();
 				// Hashtable order is not insertion order, so the rewritten file may list keys in a
@@ -145,10 +145,10 @@ namespace W40K_Replay_Library
 				{
 					DictionaryEntry entry = (DictionaryEntry) enumerator.Current;
 					/// and write the data back to the file...cool!
-					srmWritter.WriteLine (entry.Key + "=" + entry.Value);
+					strmWriter.WriteLine (entry.Key + "=" + entry.Value);
 				}
 				/// FIN!
-				srmWritter.Close();
+				strmWriter.Close();
 				strmFile.Close();
 			}
 			catch (Exception)

@@ -473,24 +473,24 @@ namespace W40K_Replay_Library
 				_playerdetails[x].Team = team + 1;
 				int race_len = br.ReadInt32();
 				char[] uniplayer_race = br.ReadChars(CheckedSize(br, race_len, 1));
-				string racestron = new string(uniplayer_race);
+				string race_name = new string(uniplayer_race);
 				/// Check the race name...
-				switch (racestron.ToUpper())
+				switch (race_name.ToUpper())
 				{
 					case "CHAOS_MARINE_RACE":
-						racestron="CHAOS MARINES";
+						race_name="CHAOS MARINES";
 						break;
 					case "SPACE_MARINE_RACE":
-						racestron="SPACE MARINES";
+						race_name="SPACE MARINES";
 						break;
 					case "ELDAR_RACE":
-						racestron="ELDAR";
+						race_name="ELDAR";
 						break;
 					case "ORK_RACE":
-						racestron="ORK";
+						race_name="ORK";
 						break;
 				}
-				_playerdetails[x].Race = racestron;
+				_playerdetails[x].Race = race_name;
 				/// Player name?
 				planum = br.ReadInt32();
 				padding2 = br.ReadChars(8);
@@ -511,10 +511,10 @@ namespace W40K_Replay_Library
 				planum = br.ReadInt32();
 				padding6 = br.ReadInt32();
 				padding6 = br.ReadInt32();
-				int player_name = br.ReadInt32();
-				byte[] uniplayer_name2 = br.ReadBytes(CheckedSize(br, player_name, 2));
+				int uniarmy_name_size = br.ReadInt32();
+				byte[] uniarmy_name = br.ReadBytes(CheckedSize(br, uniarmy_name_size, 2));
 
-				_playerdetails[x].Army = ue.GetString(uniplayer_name2);
+				_playerdetails[x].Army = ue.GetString(uniarmy_name);
 
 				byte[] player_user_colours = br.ReadBytes(20);
 				int counter = 0;
@@ -524,7 +524,6 @@ namespace W40K_Replay_Library
 				/// of the game is frustrating me :-)
 				for (int i=0;i<5;i++)
 				{
-					_playerdetails[x].UserColors[i] = new Color();
 					// Bytes are stored blue, green, red, alpha, so they are passed reversed into
 					// FromArgb.
 					_playerdetails[x].UserColors[i] = Color.FromArgb (player_user_colours[counter+3], player_user_colours[counter+2], player_user_colours[counter+1], player_user_colours[counter]);
@@ -538,8 +537,8 @@ namespace W40K_Replay_Library
 				padding2 = br.ReadChars(8);
 				padding5 = br.ReadInt32();
 				padding6 = br.ReadInt32();
-				int icon_name = br.ReadInt32();
-				_playerdetails[x].BadgeName = new string(br.ReadChars(CheckedSize(br, icon_name, 1)));
+				int badge_name_size = br.ReadInt32();
+				_playerdetails[x].BadgeName = new string(br.ReadChars(CheckedSize(br, badge_name_size, 1)));
 				padding2 = br.ReadChars(8);
 				padding2 = br.ReadChars(28);
 				padding2 = br.ReadChars(8);
@@ -550,7 +549,7 @@ namespace W40K_Replay_Library
 				/// This is the badge/icon/whatever-you-want-to-call-it...it's typically
 				/// 64x64 pixels...how the alpha value gets stored is anyones guess, as it
 				/// should be whole bytes...
-				byte[] test_db = br.ReadBytes (64*64*4);
+				byte[] badge_bytes = br.ReadBytes (64*64*4);
 				_playerdetails[x].Badge = new Bitmap(64,64);
 				int counter2 = 0;
 				for (int xx=0;xx<64;xx++)
@@ -558,7 +557,7 @@ namespace W40K_Replay_Library
 					for (int yy=0;yy<64;yy++)
 					{
 						/// This is the bit you can't really see...it pulls out the badge image...
-						_playerdetails[x].Badge.SetPixel(yy,xx, Color.FromArgb (test_db[counter2+3], test_db[counter2+2], test_db[counter2+1], test_db[counter2]));
+						_playerdetails[x].Badge.SetPixel(yy,xx, Color.FromArgb (badge_bytes[counter2+3], badge_bytes[counter2+2], badge_bytes[counter2+1], badge_bytes[counter2]));
 						counter2 +=4;
 					}
 				}
@@ -571,9 +570,9 @@ namespace W40K_Replay_Library
 				padding2 = br.ReadChars(8);
 				padding5 = br.ReadInt32();
 				padding5 = br.ReadInt32();
-				int emblemname = br.ReadInt32();
+				int banner_name_size = br.ReadInt32();
 				/// Get the name of the embleme file for saving!
-				_playerdetails[x].BannerName = new string(br.ReadChars(CheckedSize(br, emblemname, 1)));
+				_playerdetails[x].BannerName = new string(br.ReadChars(CheckedSize(br, banner_name_size, 1)));
 				padding2 = br.ReadChars(8);
 				padding2 = br.ReadChars(28);
 				padding2 = br.ReadChars(8);
@@ -581,7 +580,7 @@ namespace W40K_Replay_Library
 				padding5 = br.ReadInt32();
 				padding5 = br.ReadInt32();
 				/// Emblem is 64 x 96
-				byte[] test_ds = br.ReadBytes (64*96*4);
+				byte[] banner_bytes = br.ReadBytes (64*96*4);
 				_playerdetails[x].Banner = new Bitmap(64,96);
 				int counter3 = 0;
 				for (int xx=0;xx<96;xx++)
@@ -589,7 +588,7 @@ namespace W40K_Replay_Library
 					for (int yy=0;yy<64;yy++)
 					{
 						/// Get the Banner pixel by pixel
-						_playerdetails[x].Banner.SetPixel(yy,xx, Color.FromArgb (test_ds[counter3+3], test_ds[counter3+2], test_ds[counter3+1], test_ds[counter3]));
+						_playerdetails[x].Banner.SetPixel(yy,xx, Color.FromArgb (banner_bytes[counter3+3], banner_bytes[counter3+2], banner_bytes[counter3+1], banner_bytes[counter3]));
 						counter3 +=4;					
 					}
 				}
@@ -745,7 +744,7 @@ namespace W40K_Replay_Library
 				fi_size += (new_replay_name.Length - old_length)*2;
 				byte[] fi_size_bytes = System.BitConverter.GetBytes(fi_size);
 				
-				replaydata.Write (writebytes, 0, Convert.ToInt32(writebytes.Length));	
+				replaydata.Write (writebytes, 0, writebytes.Length);	
 				replaydata.Write (fi_size_bytes, 0, fi_size_bytes.Length);
 
 				writebytes = null;
@@ -755,7 +754,7 @@ namespace W40K_Replay_Library
 				replaydata.Write (writebytes, 0, writebytes.Length);
 				
 				/// This bit perhaps highlights redundancy in my ini files...
-				int k = replay_reader.ReadInt32();
+				int old_db_size = replay_reader.ReadInt32();
 				/// Fiddle with the memory stream again....don't really know why I don't do this all in
 				/// teh memory stream though...Happily at the moment it's working one, so I'll see...
 				fi_size_bytes = null;
