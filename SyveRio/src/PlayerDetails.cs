@@ -9,7 +9,7 @@ namespace SyveRio
 	/// <summary>
 	/// This class will list all players and their 
 	/// related information. All of the information
-	/// is parsed from the .rep file (i.e. pictures are
+	/// is parsed from the .rec file (i.e. pictures are
 	/// stored in a certain format in the file and need
 	/// to be decoded into actual .bmp format).
 	/// </summary>
@@ -249,8 +249,6 @@ namespace SyveRio
 			repLib.OpenReplay(replay_filename);
 			W40K_Replay_Library.Player[] all_player_details = repLib.PlayerDetails;
 
-			int index = 0;
-
 			foreach(W40K_Replay_Library.Player player in all_player_details)
 			{
 				// Team nodes are created in the order their first player appears, so team order
@@ -266,12 +264,8 @@ namespace SyveRio
 		
 				parent_node.Nodes.Add(player.Name);
 				
-				player.Race = player.Race;
-
 				// Two players with the same name share one entry, the later player's.
 				player_hash[player.Name] = player;  //Push player into hashtable
-				
-				index++;
 			}
 		}
 
